@@ -91,6 +91,7 @@ namespace Code.Player
         private UserInputService _inputService;
         private float _acceleration;
         private Vector3 _velocity;
+        private Vector2 _moveDirection;
         private Vector3 _lastPosition;
         private Quaternion _facing;
 
@@ -146,6 +147,8 @@ namespace Code.Player
 
             if (_inputService.IsMoving)
             {
+                // Kept after release, so the player slows to a stop along its last direction.
+                _moveDirection = _inputService.Direction;
                 SetRotationTarget(_inputService.Direction);
                 Accelerate();
             }
@@ -154,7 +157,7 @@ namespace Code.Player
                 Deaccelerate();
             }
 
-            Move(_inputService.Direction);
+            Move(_moveDirection);
 
             // Lerp by dt * speed eases toward the target heading; at 0.02 s and speed 5 it covers
             // 10% of the remaining angle per tick.
