@@ -316,7 +316,7 @@ namespace UnityEngine
 
     public static class Random
     {
-        static System.Random s_Random = new System.Random(1);
+        internal static System.Random s_Random = new System.Random(1);
 
         public static Vector2 insideUnitCircle
         {

@@ -227,6 +227,7 @@ namespace UnityEngine
             s_Frame = 0;
             Time.scaled = Time.unscaled = Time.fixedTime = 0;
             Time.timeScale = 1;
+            Random.s_Random = new System.Random(1);
             AudioListener.pause = false;
             InputSystem.Keyboard.Reset();
         }

@@ -92,12 +92,15 @@ public class WalkTests : GameTest
         Assert.True(highest - lowest > 0.005f);
 
         Up("w");
-        Run(1);
-        var stepsWhileStopping = planted.Count;
         Run(2);
-        Assert.True(planted.Count > stepsWhileStopping);
         Assert.True(Math.Abs(Field.Body.forward.y) < 0.01f);
         Assert.Equal(1, Field.Body.position.y - Field.Player.position.y, 2);
+        var moved = Field.Player.position + new Vector3(0.5f, 0, 0);
+        moved.y = Ground(moved);
+        Field.Player.position = moved;
+        planted.Clear();
+        Run(1);
+        Assert.Equal(new[] { 0, 1 }, planted.Select(p => p.foot).Distinct().OrderBy(f => f));
         Printed();
         Field.Motor.SendMessage("OnDrawGizmosSelected");
         var still = Printed();
