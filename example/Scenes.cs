@@ -28,7 +28,7 @@ public static class Scenes
         public int[] Steps = new int[2];
         public Radio Radio;
         public Slider Slider;
-        public Image SliderBackground;
+        public Image SliderBackground, SliderHandle;
         public AudioSource Noise;
         public AudioSource[] Channels;
         public CinemachineCamera PlayerCamera, SatelliteCamera;
@@ -161,7 +161,7 @@ public static class Scenes
         field.Channels = Enumerable.Range(0, 3).Select(i => Make($"Channel {i}", Vector3.zero, radio.transform).AddComponent<AudioSource>()).ToArray();
         field.Radio = radio.AddComponent<Radio>()
             .Set("_slider", field.Slider).Set("_sliderBackground", field.SliderBackground)
-            .Set("_sliderHandle", Make("Tuner handle", Vector3.zero, radio.transform).AddComponent<Image>())
+            .Set("_sliderHandle", field.SliderHandle = Make("Tuner handle", Vector3.zero, radio.transform).AddComponent<Image>())
             .Set("_modifierCurve", AnimationCurve.Linear(0, 0, 1, 1)).Set("_fadeCurve", AnimationCurve.Linear(0, 0, 1, 1))
             .Set("_noiseSource", field.Noise).Set("_tickSource", radio.AddComponent<AudioSource>()).Set("_tickSound", Asset<AudioClip>("Tick"));
         field.Radio.AudioSources.AddRange(field.Channels);

@@ -19,10 +19,9 @@ namespace Code.Sattelite
         {
             Satellite closestSatellite = null;
             var minDistance = float.MaxValue;
-            // With no satellite on, maxClarity stays at float.MinValue and the noise volume passed
-            // on becomes huge; the list must also not be empty, or closestSatellite is null on the
-            // next use.
-            var maxClarity = float.MinValue;
+            // A clarity is never below 0, so with no satellite on the noise is at its full volume;
+            // the list must not be empty, or closestSatellite is null on the next use.
+            var maxClarity = 0f;
             foreach (var satellite in _satellites)
             {
                 var distance = Vector3.Distance(_player.position, satellite.transform.position);
