@@ -20,10 +20,9 @@ public class StartTests : GameTest
     public void FieldStartsUnpausedAndTakesSpaceOnlyAfterFiveSeconds()
     {
         Time.timeScale = 0;
+        AudioListener.pause = Cursor.visible = true;
         Load("FieldTest");
-        Assert.Equal(1, Time.timeScale);
-        Assert.False(Cursor.visible);
-        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        AssertPaused(false);
 
         Run(1);
         Press("space");
@@ -36,27 +35,28 @@ public class StartTests : GameTest
         Assert.True(Field.Radio.IsTurnedOn);
     }
 
+    static void AssertPaused(bool paused)
+    {
+        Assert.Equal(paused, Field.PauseMenu.activeSelf);
+        Assert.Equal(paused ? 0 : 1, Time.timeScale);
+        Assert.Equal(paused, AudioListener.pause);
+        Assert.Equal(paused, Cursor.visible);
+        Assert.Equal(paused ? CursorLockMode.None : CursorLockMode.Locked, Cursor.lockState);
+    }
+
     [Fact]
     public void EscapePausesAndResumesEverything()
     {
         Load("FieldTest");
         Run(1);
         Press("escape");
-        Assert.True(Field.PauseMenu.activeSelf);
-        Assert.Equal(0, Time.timeScale);
-        Assert.True(AudioListener.pause);
-        Assert.True(Cursor.visible);
-        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        AssertPaused(true);
 
         Run(10);
         Assert.False(Field.Spacebar.activeSelf);
 
         Press("escape");
-        Assert.False(Field.PauseMenu.activeSelf);
-        Assert.Equal(1, Time.timeScale);
-        Assert.False(AudioListener.pause);
-        Assert.False(Cursor.visible);
-        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        AssertPaused(false);
         Run(3.8f);
         Assert.False(Field.Spacebar.activeSelf);
         Run(0.2f);
@@ -66,26 +66,24 @@ public class StartTests : GameTest
     [Fact]
     public void RestartResetsTheCountAndReloadsWithInputFiringOnce()
     {
-        Load("FieldTest");
+        RadioOn();
         var counter = SatelliteCounter.Instance;
         counter.AddCounter();
         Press("escape");
-        var oldField = Field;
 
         Field.Buttons.RestartGame();
         PlayerLoop.Frame();
         counter.CheckWin();
         Assert.Contains("Checking Win -> 0/3", Printed());
-        Assert.NotSame(oldField, Field);
-        Assert.Equal(1, Time.timeScale);
-        Assert.False(Field.PauseMenu.activeSelf);
-
+        AssertPaused(false);
+        Press("space");
+        Assert.False(Field.Radio.IsTurnedOn);
         Down("w");
         Run(1.1f);
         Up("w");
-        Assert.Equal(4, Count("sound Footstep"));
-        Press("escape");
-        Assert.True(Field.PauseMenu.activeSelf);
+        var printed = Printed();
+        Assert.DoesNotContain("sound Radio switch-on", printed);
+        Assert.Equal(4, printed.Count(l => l == "sound Footstep"));
     }
 
     [Fact]
