@@ -38,8 +38,9 @@ public static class Program
                     else if (argument == "restart") Scenes.Field.Buttons.RestartGame();
                     else Scenes.Field.Buttons.QuitGame();
                     break;
-                case "gizmos" when SceneManager.GetActiveScene().name == "FieldTest":
-                    Scenes.Field.Motor.SendMessage("OnDrawGizmosSelected");
+                case "gizmos":
+                    if (SceneManager.GetActiveScene().name != "FieldTest") Console.WriteLine("no player to select here");
+                    else Scenes.Field.Motor.SendMessage("OnDrawGizmosSelected");
                     break;
                 default:
                     Console.WriteLine($"unknown command: {line.Trim()}");
