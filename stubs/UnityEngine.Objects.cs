@@ -24,7 +24,7 @@ namespace UnityEngine
         /// <summary>Copies a GameObject with its children and components, placed under parent.</summary>
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            var copy = ((GameObject)(Object)original).Copy(parent);
+            var copy = ((GameObject)(Object)original).Copy(parent, "(Clone)");
             copy.transform.SetPositionAndRotation(position, rotation);
             return (T)(Object)copy;
         }
@@ -73,15 +73,15 @@ namespace UnityEngine
             !activeInHierarchy ? new T[0] :
             components.OfType<T>().Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
 
-        internal GameObject Copy(Transform parent)
+        internal GameObject Copy(Transform parent, string suffix)
         {
-            var copy = new GameObject(name + "(Clone)") { _active = _active, layer = layer, tag = tag };
+            var copy = new GameObject(name + suffix) { _active = _active, layer = layer, tag = tag };
             copy.transform.SetParent(parent);
             copy.transform.localPosition = transform.localPosition;
             copy.transform.localRotation = transform.localRotation;
             copy.transform.localScale = transform.localScale;
             foreach (var c in components.Where(c => !(c is Transform))) copy.Attach(c.Clone());
-            foreach (var child in transform.children) child.gameObject.Copy(copy.transform);
+            foreach (var child in transform.children) child.gameObject.Copy(copy.transform, "");
             return copy;
         }
 
@@ -142,6 +142,7 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
         public Transform parent { get; private set; }
 
+        /// <summary>Keeps the local position, rotation and scale, as SetParent(parent, false) does.</summary>
         public void SetParent(Transform newParent)
         {
             parent?.children.Remove(this);
