@@ -37,7 +37,7 @@ namespace UnityEngine
         {
             var p = transform.position + motion;
             var bottom = center.y - height * 0.5f;
-            if (Physics.Ground(p, ~0, out var ground, out _) && p.y + bottom < ground) p.y = ground - bottom;
+            if (Physics.Ground(Physics.Terrains(~0), p, out var ground, out _) && p.y + bottom < ground) p.y = ground - bottom;
             transform.position = p;
         }
     }
@@ -50,10 +50,12 @@ namespace UnityEngine
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance,
             int layerMask) => Cast(origin, radius, direction, out hitInfo, maxDistance, layerMask);
 
-        /// <summary>The height and normal of the terrain under p, on the layers in mask.</summary>
-        internal static bool Ground(Vector3 p, int mask, out float height, out Vector3 normal)
+        internal static Terrain[] Terrains(int mask) => PlayerLoop.Live<Terrain>().Where(t => (mask & (1 << t.gameObject.layer)) != 0).ToArray();
+
+        /// <summary>The height and normal of the first of the terrains under p.</summary>
+        internal static bool Ground(Terrain[] terrains, Vector3 p, out float height, out Vector3 normal)
         {
-            foreach (var t in PlayerLoop.Live<Terrain>().Where(t => (mask & (1 << t.gameObject.layer)) != 0))
+            foreach (var t in terrains)
             {
                 Vector3 local = p - t.transform.position, size = t.terrainData.size;
                 float x = local.x / size.x, z = local.z / size.z;
@@ -71,10 +73,11 @@ namespace UnityEngine
         static bool Cast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hit, float maxDistance, int mask)
         {
             direction = direction.normalized;
+            var terrains = Terrains(mask);
             bool Touches(float t, out Vector3 n, out float h)
             {
                 var p = origin + direction * t;
-                return Ground(p, mask, out h, out n) && (p.y - h) * n.y <= radius;
+                return Ground(terrains, p, out h, out n) && (p.y - h) * n.y <= radius;
             }
             const float step = 0.05f;
             for (float t = 0, previous = 0; ; previous = t, t = Math.Min(t + step, maxDistance))
