@@ -108,7 +108,13 @@ namespace UnityEngine
             foreach (var b in gameObject.components.OfType<MonoBehaviour>().ToArray()) PlayerLoop.Send(b, methodName);
         }
 
-        internal Component Clone() => (Component)MemberwiseClone();
+        /// <summary>A copy that has not been awoken or started, as a new instance's scripts are not.</summary>
+        internal Component Clone()
+        {
+            var copy = (Component)MemberwiseClone();
+            if (copy is Behaviour b) b.awoken = b.started = false;
+            return copy;
+        }
     }
 
     public class Behaviour : Component
