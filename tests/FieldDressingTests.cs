@@ -101,6 +101,18 @@ public class FieldDressingTests : GameTest
         var (lastMin, lastMax) = Box(posts.Last());
         Assert.Equal(0.5f, (lastMin.x + lastMax.x) / 2, 3);
         Assert.Equal(2, lastMax.z - lastMin.z, 3);
+
+        // A prefab scaled along its length gives posts of that real length, end to end.
+        Field.Fence.fencePrefab.transform.localScale = new Vector3(2, 1, 1);
+        Field.Fence.Build();
+        posts = Posts();
+        Assert.Equal(4 * 26, posts.Length);
+        for (int i = 0; i < 26; i++)
+        {
+            var (min, max) = Box(posts[i]);
+            Assert.Equal(0.5f + 4 * i, min.x, 3);
+            Assert.Equal(4.5f + 4 * i, max.x, 3);
+        }
     }
 
     [Fact]
