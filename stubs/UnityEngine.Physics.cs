@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's physics and terrain: Collider, SphereCollider (as a trigger),
-// CharacterController, Physics.Raycast and SphereCast against terrains, Terrain and TerrainData
-// with a heightmap. Not Unity's code: written from what the game's scripts call.
+// CharacterController, Physics.Raycast and CheckSphere against terrains, Terrain and
+// TerrainData with a heightmap. Not Unity's code: written from what the game's scripts call.
 using System;
 using System.Linq;
 
@@ -47,8 +47,8 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask,
             QueryTriggerInteraction queryTriggerInteraction) => Cast(origin, 0f, direction, out hitInfo, maxDistance, layerMask);
 
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance,
-            int layerMask) => Cast(origin, radius, direction, out hitInfo, maxDistance, layerMask);
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask) =>
+            Cast(position, radius, Vector3.down, out _, 0f, layerMask);
 
         internal static Terrain[] Terrains(int mask) => PlayerLoop.Live<Terrain>().Where(t => (mask & (1 << t.gameObject.layer)) != 0).ToArray();
 

@@ -195,9 +195,9 @@ namespace Code.Player
 
         private bool IsGrounded()
         {
-            // Zero cast distance, so this only detects ground the tiny sphere already touches at
-            // the pivot.
-            return Physics.SphereCast(transform.position, 0.01f, Vector3.down, out _, 0f, _groundedMask);
+            // Only ground the tiny sphere already touches at the pivot counts; a cast would pass
+            // over it, as casts ignore what they start inside.
+            return Physics.CheckSphere(transform.position, 0.01f, _groundedMask);
         }
 
         private void ApplyGravity()
