@@ -9,7 +9,7 @@ namespace UnityEngine.InputSystem
 {
     public enum InputActionType { Value, Button, PassThrough }
 
-    public class InputActionMap
+    public class InputActionMap : IDisposable
     {
         readonly List<InputAction> _actions = new List<InputAction>();
         public string name { get; }
@@ -24,6 +24,13 @@ namespace UnityEngine.InputSystem
 
         public void Enable() => _actions.ForEach(a => a.Enable());
         public void Disable() => _actions.ForEach(a => a.Disable());
+
+        /// <summary>Releases the actions: disabled and no longer held by the map.</summary>
+        public void Dispose()
+        {
+            Disable();
+            _actions.Clear();
+        }
     }
 
     public class InputAction

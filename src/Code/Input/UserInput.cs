@@ -1,3 +1,4 @@
+using System;
 using UnityEngine.InputSystem;
 
 namespace Code.Input
@@ -7,7 +8,7 @@ namespace Code.Input
     /// (Locomotion on W/A/S/D, TurnOff on Space), the Radio map (Tune on Q down and E up, TurnOn
     /// on Space) and the Game map (Pause on Escape).
     /// </summary>
-    public class UserInput
+    public class UserInput : IDisposable
     {
         private readonly InputActionMap _player = new InputActionMap("Player");
         private readonly InputActionMap _radio = new InputActionMap("Radio");
@@ -48,6 +49,13 @@ namespace Code.Input
             _player.Disable();
             _radio.Disable();
             _game.Disable();
+        }
+
+        public void Dispose()
+        {
+            _player.Dispose();
+            _radio.Dispose();
+            _game.Dispose();
         }
 
         public class PlayerActions

@@ -66,6 +66,12 @@ namespace Code.Input
             _input.Player.TurnOff.started -= OnTurnoffStarted;
             _input.Game.Pause.started -= TogglePause;
             _input.Disable();
+            // OnEnable makes a new wrapper, so this one is released here.
+            _input.Dispose();
+            // With canceled unhooked, a walk under way is stopped here, so the next start plays
+            // footsteps again.
+            if (_walkCoroutine != null) StopCoroutine(_walkCoroutine);
+            _walkCoroutine = null;
         }
 
         private void OnLocomotionStarted(UnityEngine.InputSystem.InputAction.CallbackContext context)
