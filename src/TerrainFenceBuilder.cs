@@ -85,9 +85,9 @@ public class TerrainFenceBuilder : MonoBehaviour
         bottomY = combined.min.y;
         // Ties go to X. Only X and Z are compared because Y is taken as the upright axis. The
         // root's own scale is part of the post's real length, as BuildEdge multiplies onto it.
-        var rootScale = fencePrefab.transform.localScale;
-        lengthIsX = combined.size.x * rootScale.x >= combined.size.z * rootScale.z;
-        length = lengthIsX ? combined.size.x * rootScale.x : combined.size.z * rootScale.z;
+        var scaledSize = Vector3.Scale(combined.size, fencePrefab.transform.localScale);
+        lengthIsX = scaledSize.x >= scaledSize.z;
+        length = lengthIsX ? scaledSize.x : scaledSize.z;
 
         Debug.Log($"Fence size {combined.size}, using {(lengthIsX ? "X" : "Z")} as length ({length})");
     }
