@@ -94,8 +94,7 @@ namespace Code.Input
         private void OnPlayerLocomotionPerformed(UnityEngine.InputSystem.InputAction.CallbackContext context)
         {
             IsMoving = true;
-            var direction = context.ReadValue<Vector2>();
-            Direction = direction;
+            Direction = context.ReadValue<Vector2>();
         }
 
         private void OnPlayerLocomotionCanceled(UnityEngine.InputSystem.InputAction.CallbackContext context)
