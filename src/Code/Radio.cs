@@ -90,11 +90,11 @@ namespace Code
         {
             if (Mathf.Approximately(direction, 0f))
                 return;
-            var tune = _tuneValue;
+            var prevTune = _tuneValue;
             // The step is taken per frame and is not scaled by deltaTime, and _tuneModifier is
             // zero until the ramp starts, so holding the key speeds up along the curve.
             Tune += direction * TUNE_COEFFICIENT * _tuneModifier;
-            var prevFloor = Mathf.FloorToInt(tune / TICK_GAP);
+            var prevFloor = Mathf.FloorToInt(prevTune / TICK_GAP);
             var currentFloor = Mathf.FloorToInt(_tuneValue / TICK_GAP);
             if (prevFloor != currentFloor)
             {
